@@ -31,7 +31,7 @@ namespace GARRETRA.EC.AutoUpdate {
 
             // Read sequence, download URL and command type from XML
             Sequence = int.Parse(elementXml.Attribute("sequence").Value);
-            XElement commandElementXml = elementXml.Element("command");
+            XElement commandElementXml = elementXml.Element("command") ?? throw new XmlException("command not found in XML");
             DownloadUri = new Uri(ExtractStringFromXElement(elementXml, "url"));
             // Parsing ignores case, so "msi" and "Msi" both map to MSI; any other value throws.
             CommandType = (CommandType)Enum.Parse(typeof(CommandType), ExtractStringFromXElement(commandElementXml, "commandType"), true);
