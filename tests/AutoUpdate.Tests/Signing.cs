@@ -1,0 +1,48 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+namespace GARRETRA.EC.AutoUpdate.Tests {
+    /// <summary>
+    /// Makes self-signed certificates with openssl and signs copies of the built AutoUpdate assembly
+    /// with osslsigncode. WINTRUST_CAFILE points the wintrust stand-in at the GARRETRA certificate.
+    /// </summary>
+    static class Signing {
+        internal const string Garretra = "/C=US/O=GARRETRA Institute, Inc./CN=GARRETRA Institute, Inc.";
+        internal static readonly string Dir = Path.Combine(Path.GetTempPath(), "autoupdate-tests-" + Guid.NewGuid().ToString("N"));
+
+        static Signing() {
+            Directory.CreateDirectory(Dir);
+            Environment.SetEnvironmentVariable("WINTRUST_CAFILE", Path.Combine(Dir, Name(Garretra) + ".pem"));
+        }
+
+        /// <summary>Returns a new copy of the AutoUpdate assembly signed by subject, or unsigned when subject is null.</summary>
+        internal static string SignedCopy(string subject, string fileName) {
+            string unsigned = typeof(Update).Assembly.Location;
+            string output = Path.Combine(Dir, fileName);
+            if (subject == null) {
+                File.Copy(unsigned, output);
+                return output;
+            }
+            string cert = Path.Combine(Dir, Name(subject) + ".pem"), key = Path.Combine(Dir, Name(subject) + ".key");
+            if (!File.Exists(cert)) {
+                Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 2 -keyout \"{key}\" -out \"{cert}\" -subj \"{subject}\"");
+            }
+            Run("osslsigncode", $"sign -certs \"{cert}\" -key \"{key}\" -in \"{unsigned}\" -out \"{output}\"");
+            return output;
+        }
+
+        static string Name(string subject) => subject == Garretra ? "garretra" : "other";
+
+        static void Run(string fileName, string args) {
+            var info = new ProcessStartInfo(fileName, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (Process process = Process.Start(info)) {
+                string output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                if (process.ExitCode != 0) {
+                    throw new InvalidOperationException(fileName + " failed: " + output);
+                }
+            }
+        }
+    }
+}
