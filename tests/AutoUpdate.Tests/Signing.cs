@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
 
 namespace GARRETRA.EC.AutoUpdate.Tests {
     /// <summary>
@@ -17,6 +18,8 @@ namespace GARRETRA.EC.AutoUpdate.Tests {
         }
 
         /// <summary>Returns a new copy of the AutoUpdate assembly signed by subject, or unsigned when subject is null.</summary>
+        // Synchronized: tests run in parallel and share the certificates.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         internal static string SignedCopy(string subject, string fileName) {
             string unsigned = typeof(Update).Assembly.Location;
             string output = Path.Combine(Dir, fileName);
