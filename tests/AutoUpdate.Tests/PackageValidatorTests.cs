@@ -17,6 +17,12 @@ namespace GARRETRA.EC.AutoUpdate.Tests {
         }
 
         [Fact]
+        public async Task PackageOfUntrustedCertificateWithGarretraSubjectIsRejected() {
+            string path = Signing.SignedCopy("/C=US/O=GARRETRA Institute Inc./CN=GARRETRA Institute Inc.", "untrusted.exe");
+            Assert.False(await PackageValidator.ValidatePackage(path));
+        }
+
+        [Fact]
         public async Task PackageModifiedAfterSigningIsRejected() {
             string path = Signing.SignedCopy(Signing.Garretra, "modified.exe");
             byte[] bytes = File.ReadAllBytes(path);

@@ -77,7 +77,7 @@ namespace GARRETRA.EC.AutoUpdate
                     RevocationFlag = X509RevocationFlag.EntireChain,
                     RevocationMode = X509RevocationMode.Online,
                     UrlRetrievalTimeout = new TimeSpan(0, 1, 0),
-                    VerificationFlags = X509VerificationFlags.AllFlags
+                    VerificationFlags = X509VerificationFlags.NoFlag
                 }
             };
 
