@@ -25,7 +25,7 @@ namespace GARRETRA.EC.AutoUpdate
         /// </summary>
         internal static async Task<bool> ValidatePackage(string path)
         {
-            bool result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 // CreateFromSignedFile throws when the file carries no signature; that exception
                 // surfaces from the awaited task rather than as false.
@@ -63,7 +63,6 @@ namespace GARRETRA.EC.AutoUpdate
                 Trace.WriteLine("Validation Successful!");
                 return true;
             });
-            return result;
         }
 
         private static bool ValidateCertificateChain(X509Certificate2 theCertificate)
